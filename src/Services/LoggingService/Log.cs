@@ -1,0 +1,29 @@
+using System;
+using Fenvaza.Interface;
+using Fenvaza.Interface.v1.ApplicationLogger;
+using Fenvaza.Pathfinder.Services.LoggingService;
+
+namespace Fenvaza.Pathfinder.Services.LoggingService
+{
+    /// <summary>
+    /// Static facade over the registered logging service, so any class can log without holding a
+    /// reference to it.
+    /// </summary>
+    internal static class Log
+    {
+        /// <summary>
+        /// Resolved once, on first use of this class; a service registered later is not picked up.
+        /// </summary>
+        private static readonly ILoggingService loggingService = FenvazaServices.GetService<ILoggingService>();
+
+        public static void Info(string logMessage)
+        {
+            loggingService.Log(logMessage);
+        }
+
+        public static void Error(string logMessage, Exception exception = null)
+        {
+            loggingService.LogError(logMessage, exception);
+        }
+    }
+}
