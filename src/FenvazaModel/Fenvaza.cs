@@ -11,6 +11,7 @@ using Fenvaza.Pathfinder.Services.ConnectionService;
 using Fenvaza.Pathfinder.Services.DatasetService;
 using Fenvaza.Pathfinder.Services.LicenseService;
 using Fenvaza.Pathfinder.Services.LoggingService;
+using Fenvaza.Pathfinder.Services.LoggingService.PortalLogger;
 using Fenvaza.Pathfinder.Services.PortalSelectionService;
 using Fenvaza.Pathfinder.Services.ProjectService;
 using Fenvaza.Pathfinder.Services.SettingsService;
@@ -71,6 +72,7 @@ namespace Fenvaza.Pathfinder.FenvazaModel
 
             // Runs last so every service is registered before any of them starts.
             FenvazaServices.Current.InitializeServices();
+            FenvazaServices.GetService<ILoggingService>().SetPortalLogger(new PortalLogger());
         }
 
         private void RegisterServices(IApplicationLogger applicationLogger) {

@@ -127,7 +127,7 @@ namespace Fenvaza.Pathfinder.Services.AcquisitionService
             // 512x512.
             var outputSize = imagePaths
                 .Select(imagePath => Cv2.ImRead(imagePath, ImreadModes.Color).Size())
-                .Aggregate(Size.Zero, (a, b) => new Size(a.Width > b.Width ? a.Width : b.Width, a.Height > b.Height ? a.Height : b.Height));
+                .Aggregate(new Size(0, 0), (a, b) => new Size(a.Width > b.Width ? a.Width : b.Width, a.Height > b.Height ? a.Height : b.Height));
 
             Log.Info($"Maximum size is {outputSize.Width}x{outputSize.Height}");
             return outputSize;
@@ -262,7 +262,7 @@ namespace Fenvaza.Pathfinder.Services.AcquisitionService
 
                 // Rows come first, so height precedes width; the byte array must hold width*height
                 // 16-bit values.
-                image = new Mat(height, width, MatType.CV_16UC1, rawImage);
+                image = Mat.FromPixelData(height, width, MatType.CV_16UC1, rawImage);
             }
 
             return image;

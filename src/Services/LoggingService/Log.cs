@@ -12,9 +12,9 @@ namespace Fenvaza.Pathfinder.Services.LoggingService
     internal static class Log
     {
         /// <summary>
-        /// Resolved once, on first use of this class; a service registered later is not picked up.
+        /// Resolved on every call, so after a registry reset the newly registered service is used.
         /// </summary>
-        private static readonly ILoggingService loggingService = FenvazaServices.GetService<ILoggingService>();
+        private static ILoggingService loggingService => FenvazaServices.GetService<ILoggingService>();
 
         public static void Info(string logMessage)
         {

@@ -43,8 +43,7 @@ namespace Fenvaza.Pathfinder.Services.ProjectService
             if (!ConnectionService.IsConnected)
                 throw new FenvazaException("Not connected to Pathfinder");
 
-            // The '$' inside the interpolated string is logged literally before the name.
-            Log.Info($"Configure - calling SaveProjectSettings('${projectName}')");
+            Log.Info($"Configure - calling SaveProjectSettings('{projectName}')");
             if (portalSelectionService.SaveProjectSettings(projectName) ==
                 portalSelectionService.Error)
             {

@@ -105,11 +105,11 @@ namespace Fenvaza.Pathfinder.FenvazaModel.DatasetModel.ResultsModel
         /// <summary>
         /// Add throws on duplicate channel ids.
         /// </summary>
-        Dictionary<Guid, Fenvaza.Interface.v1.Dataset.IChannelMetadata> IResults.ChannelMetadaByChannelId
+        Dictionary<Guid, global::Fenvaza.Interface.v1.Dataset.IChannelMetadata> IResults.ChannelMetadaByChannelId
         {
             get
             {
-                Dictionary<Guid, Fenvaza.Interface.v1.Dataset.IChannelMetadata> channelMetadataById = new Dictionary<Guid, Fenvaza.Interface.v1.Dataset.IChannelMetadata>();
+                Dictionary<Guid, global::Fenvaza.Interface.v1.Dataset.IChannelMetadata> channelMetadataById = new Dictionary<Guid, global::Fenvaza.Interface.v1.Dataset.IChannelMetadata>();
 
                 foreach (var channelMetadata in Channels)
                 {

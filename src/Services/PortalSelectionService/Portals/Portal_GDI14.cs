@@ -1,9 +1,10 @@
+using Fenvaza.Pathfinder.Services.LoggingService;
+
 namespace Fenvaza.Pathfinder.Services.PortalSelectionService.Portals
 {
     using System.Runtime.CompilerServices;
     using System.Runtime.InteropServices;
     using System.Text;
-    using Fenvaza.Pathfinder.Services.LoggingService;
 
     public class Portal_GDI14
     {

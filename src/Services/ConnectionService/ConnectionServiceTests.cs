@@ -1,0 +1,34 @@
+using Fenvaza.Pathfinder.Common;
+using NUnit.Framework;
+
+namespace Fenvaza.Pathfinder.Services.ConnectionService
+{
+    [TestFixture]
+    public class ConnectionServiceTests
+    {
+        [TearDown]
+        public void TearDown() {
+            FenvazaServices.Dispose();
+        }
+
+        [Test]
+        public void ConnectedWhileTheMappingSoftwareRuns() {
+            using (new PortalSample()) {
+                new FenvazaModel.Fenvaza();
+
+                Assert.IsTrue(FenvazaServices.GetService<IConnectionService>().IsConnected);
+            }
+        }
+
+        [Test]
+        public void NotConnectedWhenTheMappingSoftwareIsNotRunning() {
+            PortalSample.None();
+            var logger = new RecordingLogger();
+
+            new FenvazaModel.Fenvaza(logger);
+
+            Assert.IsFalse(FenvazaServices.GetService<IConnectionService>().IsConnected);
+            CollectionAssert.Contains(logger.Messages, "Could not connect to Pathfinder");
+        }
+    }
+}
