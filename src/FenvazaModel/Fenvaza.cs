@@ -72,6 +72,7 @@ namespace Fenvaza.Pathfinder.FenvazaModel
 
             // Runs last so every service is registered before any of them starts.
             FenvazaServices.Current.InitializeServices();
+            // Only now: the portal logger needs PortalSelectionService, which logs while it is created.
             FenvazaServices.GetService<ILoggingService>().SetPortalLogger(new PortalLogger());
         }
 

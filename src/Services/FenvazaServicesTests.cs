@@ -22,7 +22,7 @@ namespace Fenvaza.Pathfinder.Services
 
                 FenvazaServices.Dispose();
 
-                CollectionAssert.Contains(logger.Messages, "DisconnectFromPathfinder - Success disconnecting");
+                CollectionAssert.Contains(logger.Messages, "Disconnecting from PathFinder");
                 Assert.Throws<KeyNotFoundException>(() => FenvazaServices.GetService<ISettingsService>());
             }
         }

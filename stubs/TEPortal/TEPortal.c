@@ -7,7 +7,8 @@
  *   *.tif with *.csv    the maps that an SI acquisition leaves
  *   <name>.project      project settings saved under a name (written here)
  *   TEPortal.log        the mapping software's log (written here)
- * The licence check always refuses.
+ * A change of the variable stands for another run of the mapping software: its parameters are read
+ * anew and the run and save states start over. The licence check always refuses.
  */
 #include <dirent.h>
 #include <stdio.h>
@@ -25,6 +26,7 @@
 typedef struct { int code, value; } parameter;
 typedef struct { parameter items[MAX_PARAMETERS]; int count; } parameter_set;
 
+static char loaded_folder[4096];
 static int connected;
 static parameter_set live, retrieved;
 static int save_status;
@@ -110,20 +112,36 @@ static int copy_file(const char *from, const char *to)
     return fclose(out) == 0 ? NO_ERROR : ERROR;
 }
 
-int TEVB_Connect(void)
+/* Reads the parameters of the sample folder named now, unless they are the ones read last. */
+static void follow_sample(void)
 {
     char path[4096];
+    if (!sample_exists() || strcmp(sample_folder(), loaded_folder) == 0)
+        return;
+    snprintf(loaded_folder, sizeof loaded_folder, "%s", sample_folder());
+    sample_path(path, sizeof path, "parameters", ".txt");
+    live.count = retrieved.count = 0;
+    read_parameters(path, &live);
+    save_status = running = 0;
+    termination_state = how_terminated = -1;
+}
+
+int TEVB_Connect(void)
+{
+    follow_sample();
     if (!sample_exists())
         return ERROR;
-    sample_path(path, sizeof path, "parameters", ".txt");
-    read_parameters(path, &live);
     connected = 1;
     return NO_ERROR;
 }
 
 void TEVB_Disconnect(void) { connected = 0; }
 
-int TEVB_IsDetectorReady(void) { return connected && sample_exists() ? NO_ERROR : ERROR; }
+int TEVB_IsDetectorReady(void)
+{
+    follow_sample();
+    return connected && sample_exists() ? NO_ERROR : ERROR;
+}
 
 int TEVB_CheckLicenseKey(int option) { (void)option; return ERROR; }
 

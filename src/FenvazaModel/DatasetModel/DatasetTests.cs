@@ -25,7 +25,13 @@ namespace Fenvaza.Pathfinder.FenvazaModel.DatasetModel
 
         [SetUp]
         public void SetUp() {
-            sample = new PortalSample();
+            Start(new PortalSample());
+        }
+
+        /// <summary>Adds the maps to the sample, then starts the services as for the host.</summary>
+        private void Start(PortalSample portalSample) {
+            sample?.Dispose();
+            sample = portalSample;
             sample.AddMap("Fe", "Fe", "EDS", 40, 20, 40000);
             sample.AddMap("SE", "<none>", "ElectronImage", 30, 30, 1000, "00FF00");
             sample.AddMap("Grey", "Grey", "ElectronImage", 16, 16, 7);
@@ -55,9 +61,7 @@ namespace Fenvaza.Pathfinder.FenvazaModel.DatasetModel
 
         [Test]
         public void FailedSetupLeavesTheDatasetNotSetUp() {
-            File.WriteAllText(Path.Combine(sample.Folder, "parameters.txt"), "200 256\n201 192\n100 1024\n");
-            FenvazaServices.Dispose();
-            new Fenvaza();
+            Start(new PortalSample("200 256\n201 192\n100 1024\n"));
             var dataset = new Dataset();
 
             Assert.Throws<FenvazaException>(() => dataset.Setup());
@@ -144,13 +148,11 @@ namespace Fenvaza.Pathfinder.FenvazaModel.DatasetModel
 
         [Test]
         public void StopEndsARunningAcquisition() {
-            File.WriteAllText(Path.Combine(sample.Folder, "parameters.txt"), "200 256\n201 192\n202 100\n203 600\n213 0\n100 1024\n101 768\n");
-            FenvazaServices.Dispose();
-            new Fenvaza();
+            Start(new PortalSample("200 256\n201 192\n202 100\n203 600\n213 0\n100 1024\n101 768\n"));
             var dataset = new Dataset();
             dataset.Setup();
             var acquisition = Task.Run(() => dataset.Acquire(new AcquisitionParameters()));
-            while (dataset.AcquisitionReporter.Description != "Acquiring")
+            while (dataset.AcquisitionReporter.Description != "Acquiring" && !acquisition.IsCompleted)
                 Thread.Sleep(50);
             Thread.Sleep(500);
 

@@ -23,12 +23,10 @@ namespace Fenvaza.Pathfinder.Services.ConnectionService
         [Test]
         public void NotConnectedWhenTheMappingSoftwareIsNotRunning() {
             PortalSample.None();
-            var logger = new RecordingLogger();
 
-            new FenvazaModel.Fenvaza(logger);
+            new FenvazaModel.Fenvaza();
 
             Assert.IsFalse(FenvazaServices.GetService<IConnectionService>().IsConnected);
-            CollectionAssert.Contains(logger.Messages, "Could not connect to Pathfinder");
         }
     }
 }

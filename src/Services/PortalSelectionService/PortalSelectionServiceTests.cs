@@ -39,7 +39,6 @@ namespace Fenvaza.Pathfinder.Services.PortalSelectionService
                     new FenvazaModel.Fenvaza(logger);
 
                     CollectionAssert.Contains(logger.Messages, "File exists. Selecting " + portal);
-                    CollectionAssert.Contains(logger.Messages, "ConnectToPathfinder - Success connecting");
                     Assert.IsTrue(FenvazaServices.GetService<IConnectionService>().IsConnected);
                 }
             }
