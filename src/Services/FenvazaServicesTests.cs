@@ -8,11 +8,6 @@ namespace Fenvaza.Pathfinder.Services
     [TestFixture]
     public class FenvazaServicesTests
     {
-        [TearDown]
-        public void TearDown() {
-            FenvazaServices.Dispose();
-        }
-
         [Test]
         public void OneInstancePerTypeAndDisposeResetsTheRegistryAndDisconnects() {
             using (new PortalSample()) {

@@ -7,11 +7,6 @@ namespace Fenvaza.Pathfinder.Services.LicenseService
     [TestFixture]
     public class LicenseServiceTests
     {
-        [TearDown]
-        public void TearDown() {
-            FenvazaServices.Dispose();
-        }
-
         [Test]
         public void LicenceRefusedThroughThePortalReportsNotLicensed() {
             using (new PortalSample()) {

@@ -7,11 +7,6 @@ namespace Fenvaza.Pathfinder.Services.LoggingService
     [TestFixture]
     public class LoggingServiceTests
     {
-        [TearDown]
-        public void TearDown() {
-            FenvazaServices.Dispose();
-        }
-
         [Test]
         public void MessagesReachTheHostLoggerAndThePortalLog() {
             using (var sample = new PortalSample()) {
