@@ -86,14 +86,19 @@ static int get_parameter(parameter_set *set, int code, int *value)
     return NO_ERROR;
 }
 
+/* Ends the run successfully; how: 0 stopped, 2 normally. */
+static void end_run(int how)
+{
+    running = 0;
+    termination_state = 0;
+    how_terminated = how;
+}
+
 /* Ends a run whose time is up, as the mapping software does by itself. */
 static void update_run(void)
 {
-    if (running && now() >= run_end) {
-        running = 0;
-        termination_state = 0; /* successful */
-        how_terminated = 2;    /* normally */
-    }
+    if (running && now() >= run_end)
+        end_run(2);
 }
 
 static int copy_file(const char *from, const char *to)
@@ -239,11 +244,8 @@ int TEVB_SIAcqRunning(int *status)
 int TEVB_StopSIAcq(void)
 {
     update_run();
-    if (running) {
-        running = 0;
-        termination_state = 0; /* successful */
-        how_terminated = 0;    /* stopped */
-    }
+    if (running)
+        end_run(0);
     return NO_ERROR;
 }
 
