@@ -303,8 +303,6 @@ static int write_log(const char *level, const char *text, const char *file, int 
     return NO_ERROR;
 }
 
-int TEVB_Log_Info(const char *text, const char *file, int line) __asm__("TEVB_Log.Info");
-int TEVB_Log_Info(const char *text, const char *file, int line) { return write_log("INFO", text, file, line); }
+int TEVB_LogInfo(const char *text, const char *file, int line) { return write_log("INFO", text, file, line); }
 
-int TEVB_Log_Error(const char *text, const char *file, int line) __asm__("TEVB_Log.Error");
-int TEVB_Log_Error(const char *text, const char *file, int line) { return write_log("ERROR", text, file, line); }
+int TEVB_LogError(const char *text, const char *file, int line) { return write_log("ERROR", text, file, line); }

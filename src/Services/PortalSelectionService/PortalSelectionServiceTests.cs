@@ -23,8 +23,8 @@ namespace Fenvaza.Pathfinder.Services.PortalSelectionService
 
         [TearDown]
         public void TearDown() {
-            FenvazaServices.Dispose();
             File.Move(AsidePath, FirstInstallPath);
+            FenvazaServices.Dispose();
         }
 
         [TestCase(FirstInstallPath, "Portal_PF2x")]

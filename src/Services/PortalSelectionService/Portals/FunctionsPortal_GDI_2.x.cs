@@ -742,7 +742,7 @@ namespace Fenvaza.Pathfinder.Services.PortalSelectionService.Portals
 		///   portal.(p8File):p8Text
 		/// where the only argument with 8-bit strings.
 		
-		[DllImport(PORTAL_DLL_NAME, EntryPoint = "TEVB_Log.Info", ExactSpelling = true)]
+		[DllImport(PORTAL_DLL_NAME, EntryPoint = "TEVB_LogInfo", ExactSpelling = true)]
 		public static extern int DoLogPortal([MarshalAs(UnmanagedType.LPStr),In] string p8Text,
 			[MarshalAs(UnmanagedType.LPStr), In] string p8File, int nLine);
 
@@ -750,7 +750,7 @@ namespace Fenvaza.Pathfinder.Services.PortalSelectionService.Portals
 		/// Writes to the same system log as DoLogPortal with the same argument layout, but through
 		/// the error entry point.
 		/// </summary>
-		[DllImport(PORTAL_DLL_NAME, EntryPoint = "TEVB_Log.Error", ExactSpelling = true)]
+		[DllImport(PORTAL_DLL_NAME, EntryPoint = "TEVB_LogError", ExactSpelling = true)]
 		public static extern int DoLogCritical([MarshalAs(UnmanagedType.LPStr), In] string p8Text,
 			[MarshalAs(UnmanagedType.LPStr), In] string p8File, int nLine);
 

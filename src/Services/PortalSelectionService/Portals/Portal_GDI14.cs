@@ -335,13 +335,13 @@ namespace Fenvaza.Pathfinder.Services.PortalSelectionService.Portals
         public static extern int RestoreProjectSettings([In][MarshalAs(UnmanagedType.LPStr)] string strName);
 
         /// <summary>
-        /// Log.Info and Log.Error must exist under exactly these names in the library, because
+        /// TEVB_LogInfo and TEVB_LogError must exist under exactly these names in the library, because
         /// ExactSpelling turns off name-suffix probing.
         /// </summary>
-        [DllImport(PORTAL_DLL_NAME, EntryPoint = "TEVB_Log.Info", ExactSpelling = true)]
+        [DllImport(PORTAL_DLL_NAME, EntryPoint = "TEVB_LogInfo", ExactSpelling = true)]
         public static extern int DoLogPortal([In][MarshalAs(UnmanagedType.LPStr)] string p8Text, [In][MarshalAs(UnmanagedType.LPStr)] string p8File, int nLine);
 
-        [DllImport(PORTAL_DLL_NAME, EntryPoint = "TEVB_Log.Error", ExactSpelling = true)]
+        [DllImport(PORTAL_DLL_NAME, EntryPoint = "TEVB_LogError", ExactSpelling = true)]
         public static extern int DoLogCritical([In][MarshalAs(UnmanagedType.LPStr)] string p8Text, [In][MarshalAs(UnmanagedType.LPStr)] string p8File, int nLine);
 
         /// <summary>
@@ -355,7 +355,7 @@ namespace Fenvaza.Pathfinder.Services.PortalSelectionService.Portals
         }
 
         /// <summary>
-        /// Same as LogPortal but sends the text to the Log.Error entry point.
+        /// Same as LogPortal but sends the text to the TEVB_LogError entry point.
         /// </summary>
         public static void LogCritical(string strText, [CallerMemberName] string strMemberName = "", [CallerFilePath] string strFileName = "", [CallerLineNumber] int nLineNumber = 0)
         {

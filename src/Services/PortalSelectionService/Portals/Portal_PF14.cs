@@ -576,7 +576,7 @@ namespace Fenvaza.Pathfinder.Services.PortalSelectionService.Portals
         //
         #region Diagnostic
 
-        [DllImport(PORTAL_DLL_NAME, EntryPoint = "TEVB_Log.Info", CharSet = CharSet.Ansi, ExactSpelling = true)]
+        [DllImport(PORTAL_DLL_NAME, EntryPoint = "TEVB_LogInfo", CharSet = CharSet.Ansi, ExactSpelling = true)]
         public static extern int DoLogPortal
         (
             [In, MarshalAs(UnmanagedType.LPStr)] String p8Text,
@@ -584,7 +584,7 @@ namespace Fenvaza.Pathfinder.Services.PortalSelectionService.Portals
             int nLine
         );
 
-        [DllImport(PORTAL_DLL_NAME, EntryPoint = "TEVB_Log.Error", CharSet = CharSet.Ansi, ExactSpelling = true)]
+        [DllImport(PORTAL_DLL_NAME, EntryPoint = "TEVB_LogError", CharSet = CharSet.Ansi, ExactSpelling = true)]
         public static extern int DoLogCritical
         (
             [In, MarshalAs(UnmanagedType.LPStr)] String p8Text,

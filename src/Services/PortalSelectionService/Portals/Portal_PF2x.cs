@@ -417,14 +417,14 @@ namespace Fenvaza.Pathfinder.Services.PortalSelectionService.Portals
 
 
 		/// <summary>
-		/// The entry point name contains a dot, so it must match the export name exactly;
+		/// The entry point name must match the export name exactly;
 		/// ExactSpelling stops the runtime from trying an A-suffixed variant.
 		/// </summary>
-		[DllImport(PORTAL_DLL_NAME, EntryPoint = "TEVB_Log.Info", CharSet = CharSet.Ansi, ExactSpelling = true)]
+		[DllImport(PORTAL_DLL_NAME, EntryPoint = "TEVB_LogInfo", CharSet = CharSet.Ansi, ExactSpelling = true)]
 		public static extern Int32 DoLogPortal([In, MarshalAs(UnmanagedType.LPStr)] string p8Text, [In, MarshalAs(UnmanagedType.LPStr)] string p8File, Int32 nLine);
 
 
-		[DllImport(PORTAL_DLL_NAME, EntryPoint = "TEVB_Log.Error", CharSet = CharSet.Ansi, ExactSpelling = true)]
+		[DllImport(PORTAL_DLL_NAME, EntryPoint = "TEVB_LogError", CharSet = CharSet.Ansi, ExactSpelling = true)]
 		public static extern Int32 DoLogCritical([In, MarshalAs(UnmanagedType.LPStr)] string p8Text, [In, MarshalAs(UnmanagedType.LPStr)] string p8File, Int32 nLine);
 
 
