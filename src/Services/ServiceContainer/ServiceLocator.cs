@@ -71,17 +71,22 @@ namespace Fenvaza.Pathfinder.Services.ServiceContainer
             bool isCreated;
             lock (services)
                 isCreated = services.ContainsKey(serviceType);
-            // Two threads can both see the service as not created, and both run the creator one
-            // after the other; the later result overwrites the earlier.
             if (!isCreated)
             {
-                object serviceInstance;
                 // Locking on the delegate serializes calls to this creator without blocking
-                // lookups of other types.
+                // lookups of other types; a thread that waited there finds the service created
+                // and does not run the creator again.
                 lock (registeredServices [serviceType])
-                    serviceInstance = registeredServices [serviceType]();
-                lock (services)
-                    services[serviceType] = serviceInstance;
+                {
+                    lock (services)
+                        isCreated = services.ContainsKey(serviceType);
+                    if (!isCreated)
+                    {
+                        var serviceInstance = registeredServices [serviceType]();
+                        lock (services)
+                            services[serviceType] = serviceInstance;
+                    }
+                }
             }
             lock (services)
                 return (T)services[serviceType];
@@ -90,26 +95,37 @@ namespace Fenvaza.Pathfinder.Services.ServiceContainer
         public void InitializeServices ()
         {
             // Holding the mutex lets WaitForServiceInitialized block until this pass finishes; it
-            // is only released on success, so a throwing creator leaves it held by this thread.
+            // is released on every exit, so a throwing creator does not leave it held.
             serviceInitializationMutex.WaitOne();
-            lock (registeredServices)
+            try
             {
-                foreach (KeyValuePair<Type, Func<object>> service in registeredServices)
+                lock (registeredServices)
                 {
-                    // Services already created by GetService are kept, so initialization never
-                    // replaces an instance a caller already holds.
-                    if (!services.ContainsKey(service.Key))
+                    foreach (KeyValuePair<Type, Func<object>> service in registeredServices)
                     {
-                        object serviceInstance;
+                        // Services already created by GetService are kept, so initialization never
+                        // replaces an instance a caller already holds. Checked under the creator's
+                        // lock, as GetService does, so the two never both create it.
                         lock (service.Value)
-                            serviceInstance = service.Value();
-                        lock (services)
-                            services[service.Key] = serviceInstance;
+                        {
+                            bool isCreated;
+                            lock (services)
+                                isCreated = services.ContainsKey(service.Key);
+                            if (!isCreated)
+                            {
+                                var serviceInstance = service.Value();
+                                lock (services)
+                                    services[service.Key] = serviceInstance;
+                            }
+                        }
                     }
                 }
+                OnServicesIntitialized();
             }
-            OnServicesIntitialized();
-            serviceInitializationMutex.ReleaseMutex();
+            finally
+            {
+                serviceInitializationMutex.ReleaseMutex();
+            }
         }
 
         public event EventHandler ServicesIntitialized;
