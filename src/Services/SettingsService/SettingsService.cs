@@ -24,15 +24,17 @@ namespace Fenvaza.Pathfinder.Services.SettingsService
 
         public void SetValue<T>(string key, T value)
         {
-            // The lock covers Read and Write separately, so two concurrent SetValue calls can each
-            // read the old file and one update is lost.
-            var configuration = Read();
-            // JObject.FromObject only accepts values that serialize to a JSON object; primitives
-            // and arrays throw.
-            configuration[key] = JObject.FromObject(value);
-            Write(configuration);
+            // The lock covers Read and Write together, so two concurrent SetValue calls cannot
+            // both read the old file and lose one update.
+            lock (this)
+            {
+                var configuration = Read();
+                // JToken.FromObject takes objects, primitives and arrays alike.
+                configuration[key] = JToken.FromObject(value);
+                Write(configuration);
+            }
         }
-        private Dictionary<string, JObject> Read()
+        private Dictionary<string, JToken> Read()
         {
             lock (this)
             {
@@ -40,12 +42,12 @@ namespace Fenvaza.Pathfinder.Services.SettingsService
                 {
                     // An empty or "null" file deserializes to null, making callers fail with
                     // NullReferenceException.
-                    return JsonConvert.DeserializeObject<Dictionary<string, JObject>>(File.ReadAllText(fileName));
+                    return JsonConvert.DeserializeObject<Dictionary<string, JToken>>(File.ReadAllText(fileName));
                 }
-                return new Dictionary<string, JObject>();
+                return new Dictionary<string, JToken>();
             }
         }
-        private void Write(Dictionary<string, JObject> config)
+        private void Write(Dictionary<string, JToken> config)
         {
             lock (this)
             {
