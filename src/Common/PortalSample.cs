@@ -57,7 +57,7 @@ namespace Fenvaza.Pathfinder.Common
             }
 
             File.WriteAllLines(Path.Combine(Folder, name + ".csv"), new[] {
-                "ElementName," + elementName, "Detector," + detector, "Magnification,1000", "NumberOfFrames,3",
+                "ElementName," + elementName, "Detector," + detector, "Magnification,1000.5", "NumberOfFrames,3",
                 "QuantificationMode,Counts", "RightColor," + rightColor });
         }
 

@@ -70,7 +70,7 @@ namespace Fenvaza.Pathfinder.FenvazaModel.DatasetModel
             Assert.IsFalse(dataset.IsSetup);
         }
 
-        [Test]
+        [Test, SetCulture("de-DE")]
         public void AcquireStoresOneConvertedImageResultPerElementMap() {
             var dataset = new Dataset();
             dataset.Setup();
@@ -99,7 +99,7 @@ namespace Fenvaza.Pathfinder.FenvazaModel.DatasetModel
             Assert.AreEqual("Original Image", ironResult.ExtraFiles.Single().Name);
             StringAssert.EndsWith("fenvaza_Fe.tif", ironResult.ExtraFiles.Single().File);
             Assert.AreEqual("EDS", ironResult.Metadata["Detector"]);
-            Assert.AreEqual(1000.0, Convert.ToDouble(ironResult.Metadata["Magnification"]));
+            Assert.AreEqual(1000.5, Convert.ToDouble(ironResult.Metadata["Magnification"]));
             Assert.AreEqual(3, Convert.ToInt32(ironResult.Metadata["NumberOfFrames"]));
             Assert.AreEqual("Counts", ironResult.Metadata["QuantificationMode"]);
             Assert.AreEqual(40, Convert.ToInt32(ironResult.Metadata["ImageWidth"]));

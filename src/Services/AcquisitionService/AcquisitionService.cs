@@ -158,7 +158,7 @@ namespace Fenvaza.Pathfinder.Services.AcquisitionService
 
                 Detector = metadata["Detector"],
                 ElementName = metadata["ElementName"] == "<none>" ? "Electron image" : metadata["ElementName"],
-                Magnification = double.Parse(metadata["Magnification"]),
+                Magnification = double.Parse(metadata["Magnification"], CultureInfo.InvariantCulture),
                 NumberOfFrames = int.Parse(metadata["NumberOfFrames"]),
                 QuantificationMode = metadata["QuantificationMode"],
                 Color = Color.FromArgb(
