@@ -126,7 +126,7 @@ namespace Fenvaza.Pathfinder.Services.AcquisitionService
             // Width and height are maximised independently; for 512x384 and 256x512 the result is
             // 512x512.
             var outputSize = imagePaths
-                .Select(imagePath => Cv2.ImRead(imagePath, ImreadModes.Color).Size())
+                .Select(imagePath => { using (var image = Cv2.ImRead(imagePath, ImreadModes.Color)) return image.Size(); })
                 .Aggregate(new Size(0, 0), (a, b) => new Size(a.Width > b.Width ? a.Width : b.Width, a.Height > b.Height ? a.Height : b.Height));
 
             Log.Info($"Maximum size is {outputSize.Width}x{outputSize.Height}");
@@ -206,16 +206,19 @@ namespace Fenvaza.Pathfinder.Services.AcquisitionService
             }
 
             Log.Info($"Resizing image from {image.Width}x{image.Height} to {outputSize.Width}x{outputSize.Height}");
-            var resizedImage = new Mat(outputSize.Width, outputSize.Height, MatType.CV_16UC1);
-            // Area interpolation; the destination is sized by outputSize, so aspect ratio may
-            // change.
-            Cv2.Resize(image, resizedImage, outputSize, interpolation: InterpolationFlags.Area);
-
-            // CreateNew throws if the output file already exists.
-            using (var outputStream = new FileStream(outputImagePath, FileMode.CreateNew))
+            using (image)
+            using (var resizedImage = new Mat(outputSize.Width, outputSize.Height, MatType.CV_16UC1))
             {
-                resizedImage.WriteToStream(outputStream, ".tif");
-                Log.Info("Processed image saved at " + outputImagePath);
+                // Area interpolation; the destination is sized by outputSize, so aspect ratio may
+                // change.
+                Cv2.Resize(image, resizedImage, outputSize, interpolation: InterpolationFlags.Area);
+
+                // CreateNew throws if the output file already exists.
+                using (var outputStream = new FileStream(outputImagePath, FileMode.CreateNew))
+                {
+                    resizedImage.WriteToStream(outputStream, ".tif");
+                    Log.Info("Processed image saved at " + outputImagePath);
+                }
             }
 
             return outputImagePath;
@@ -232,6 +235,7 @@ namespace Fenvaza.Pathfinder.Services.AcquisitionService
                 Log.Info("Converting to 16bit...");
                 Mat image16Bit = new Mat(image.Width, image.Height, MatType.CV_16UC1);
                 image.ConvertTo(image16Bit, MatType.CV_16UC1);
+                image.Dispose();
                 image = image16Bit;
             }
             
