@@ -26,9 +26,17 @@ namespace Fenvaza.Pathfinder.Services.ConnectionService.Detector
             timer = new Timer((state) => TimerTick(), null, TimeSpan.Zero, TimeSpan.FromSeconds(30));
         }
 
+        private bool isDisposed;
+
+        /// <summary>
+        /// Runs under the lock that Dispose takes, so Dispose waits for a running check and no
+        /// check starts after it.
+        /// </summary>
         private void TimerTick()
         {
-            CheckConnection();
+            lock (this)
+                if (!isDisposed)
+                    CheckConnection();
         }
 
         private void CheckConnection()
@@ -93,8 +101,12 @@ namespace Fenvaza.Pathfinder.Services.ConnectionService.Detector
 
         public void Dispose()
         {
-            timer?.Dispose();
-            timer = null;
+            lock (this)
+            {
+                isDisposed = true;
+                timer?.Dispose();
+                timer = null;
+            }
         }
     }
 }
