@@ -878,9 +878,9 @@ namespace Fenvaza.Pathfinder.Services.PortalSelectionService.Portals
         /// <returns></returns>
         public static bool DisconnectFromPathfinder()
         {
-            // Despite its name, this flag is true when the release was accepted (either the last
-            // disconnect or a decrement), and false only when there was nothing to release.
-            bool isConnected = false;
+            // True when the release was accepted (either the last disconnect or a decrement), and
+            // false only when there was nothing to release.
+            bool success = false;
             // Uses the same lock as ConnectToPathfinder so that a connect and a disconnect cannot
             // interleave on the shared count.
             lock (objLock)
@@ -897,18 +897,18 @@ namespace Fenvaza.Pathfinder.Services.PortalSelectionService.Portals
                     Disconnect();
                     LoggingService.Log.Info($"DisconnectFromPathfinder - Success disconnecting");
                     m_nNumConnections = 0;
-                    isConnected = true;
+                    success = true;
                 }
                 else if (m_nNumConnections > 1)
                 {
                     LoggingService.Log.Info($"DisconnectFromPathfinder - decrementing number of connections, remaining connected.");
                     --m_nNumConnections;
-                    isConnected = true;
+                    success = true;
                 }
 
                 LoggingService.Log.Info($"DisconnectFromPathfinder - num connections = {m_nNumConnections}");
             }
-            return isConnected;
+            return success;
         }
 
     }

@@ -567,7 +567,7 @@ namespace Fenvaza.Pathfinder.Services.PortalSelectionService.Portals
 
         /// <summary>
         /// Wraps Connect so a load or entry-point failure of the native library, which surfaces as
-        /// an exception on the first call, is logged and turned into the same -1 result as a
+        /// an exception on the first call, is logged and turned into the same Error result as a
         /// refused connection.
         /// </summary>
         private static int TryConnect()
@@ -579,9 +579,9 @@ namespace Fenvaza.Pathfinder.Services.PortalSelectionService.Portals
             catch (Exception e)
             {
                 Log.Error("Exception during pathfinder connection attempt", e);
-                // Returns the same value as Portal_PF2x.Error, so the caller's comparison treats
-                // an exception exactly like an error code from the library.
-                return (-1);
+                // The caller's comparison treats an exception exactly like an error code from the
+                // library.
+                return Error;
             }
 
         }
