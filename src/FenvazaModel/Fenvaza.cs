@@ -117,14 +117,12 @@ namespace Fenvaza.Pathfinder.FenvazaModel
 
         /// <inheritdoc/>
         public IDataset CreateDataset() {
-            var dataset = DatasetService.CreateNewDataset();
-            return dataset;
+            return DatasetService.CreateNewDataset();
         }
 
         /// <inheritdoc/>
         public IDataset CreateDataset(Guid templateDatasetId) {
-            var dataset = DatasetService.CreateNewDatasetBasedOnPreviousDataset(templateDatasetId);
-            return dataset;
+            return DatasetService.CreateNewDatasetBasedOnPreviousDataset(templateDatasetId);
         }
 
         /// <inheritdoc/>

@@ -210,17 +210,17 @@ namespace Fenvaza.Pathfinder.FenvazaModel.DatasetModel
             }
             if (siAcqRunning != 1)//If not acquiring
             {
-                Services.LoggingService.Log.Info("Current dataset is not acquiring. Stop request was unsuccessful.");
+                Log.Info("Current dataset is not acquiring. Stop request was unsuccessful.");
                 this.AcquisitionReporter.AcquisitionState = AcquisitionState.Idle;
             }
             else
             {
-                Services.LoggingService.Log.Info("Stopping SI Acquisition.");
+                Log.Info("Stopping SI Acquisition.");
                 if (portalSelectionService.StopSIAcq() != portalSelectionService.NoError)
                 {
                     throw new FenvazaException($"Error - could not stop SI");
                 }
-                Services.LoggingService.Log.Info("SI Acquisition is stopped.");
+                Log.Info("SI Acquisition is stopped.");
                 this.AcquisitionReporter.AcquisitionState = AcquisitionState.Stopped;
                 this.AcquisitionReporter.Description = "Stopped";
             }
@@ -254,7 +254,7 @@ namespace Fenvaza.Pathfinder.FenvazaModel.DatasetModel
 
                 return setupResults;
             }
-            catch(Exception exc)
+            catch(Exception)
             {
                 Reset();
                 throw;
@@ -467,7 +467,7 @@ namespace Fenvaza.Pathfinder.FenvazaModel.DatasetModel
             }
             catch (Exception exc)
             {
-                Services.LoggingService.Log.Error("Acquisition error", exc);
+                Log.Error("Acquisition error", exc);
                 AcquisitionReporter.AcquisitionState = AcquisitionState.Error;
                 AcquisitionReporter.Description = "Error during acquisition";
                 throw;
@@ -561,13 +561,12 @@ namespace Fenvaza.Pathfinder.FenvazaModel.DatasetModel
         {
             // Property initializers run after the constructor, which overwrites the new
             // PathfinderProjectId it had just stored.
-            var clone = new Dataset
+            return new Dataset
             {
                 PathfinderProjectId = this.Id,
                 IsSetup = this.IsSetup,
                 State = this.State
             };
-            return clone;
         }
     }
 }

@@ -137,10 +137,9 @@ namespace Fenvaza.Pathfinder.Services.AcquisitionService
         {
             // Each line of the matching .csv is split on commas and spaces into key and value; a
             // duplicate key or a one-token line throws.
-            var metadata = File.ReadLines(Path.ChangeExtension(receivedImage, "csv"))
+            return File.ReadLines(Path.ChangeExtension(receivedImage, "csv"))
                 .Select(line => line.Split(new[] { ',', ' ' }, StringSplitOptions.RemoveEmptyEntries))
                 .ToDictionary(line => line[0], line => line[1]);
-            return metadata;
         }
 
         private AcquisitionResult ProcessReceivedImage(string receivedImage, Size outputSize)
@@ -151,7 +150,7 @@ namespace Fenvaza.Pathfinder.Services.AcquisitionService
 
             var outputFile = ConvertImage(receivedImage, outputSize, true);
             
-            var result = new AcquisitionResult
+            return new AcquisitionResult
             {
                 ImageFile = outputFile,
                 OriginalImageFile = receivedImage,
@@ -166,7 +165,6 @@ namespace Fenvaza.Pathfinder.Services.AcquisitionService
                     int.Parse(metadata["RightColor"].Substring(2, 2), NumberStyles.HexNumber),
                     int.Parse(metadata["RightColor"].Substring(4, 2), NumberStyles.HexNumber)),
             };
-            return result;
         }
 
         private void SaveAcquiredMaps(string imageTransferDirectory)

@@ -24,7 +24,7 @@ namespace Fenvaza.Pathfinder.Services.ProjectService
         {
             // Save and restore use this same name, so a project saved for an id is restored only
             // by that same id.
-            return $"Fenvaza.{projectId.ToString()}";
+            return $"Fenvaza.{projectId}";
         }
 
         /// <summary>

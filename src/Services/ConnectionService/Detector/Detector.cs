@@ -68,9 +68,8 @@ namespace Fenvaza.Pathfinder.Services.ConnectionService.Detector
             }
 
             Log.Info("IsDetectorReady....");
-            var isDetectorReady = portalSelectionService.IsDetectorReady();
             // Only NoError counts as ready; every other code marks the detector not ready.
-            if (isDetectorReady == portalSelectionService.NoError)
+            if (portalSelectionService.IsDetectorReady() == portalSelectionService.NoError)
             {
                 Log.Info("IsDetectorReady() Hardware OK");
                 IsDetectorReady = true;
