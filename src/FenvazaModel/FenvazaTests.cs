@@ -1,8 +1,6 @@
 using Fenvaza.Interface.v1;
 using Fenvaza.Pathfinder.Common;
-using Fenvaza.Pathfinder.FenvazaModel.DatasetModel;
 using Fenvaza.Pathfinder.Services;
-using Newtonsoft.Json;
 using NUnit.Framework;
 
 namespace Fenvaza.Pathfinder.FenvazaModel

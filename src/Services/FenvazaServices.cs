@@ -1,9 +1,5 @@
 using System;
-using Fenvaza.Pathfinder.Services.PortalSelectionService;
-using Fenvaza.Pathfinder.Services.ProjectService;
-using Fenvaza.Pathfinder.Services.SettingsService;
 using Fenvaza.Pathfinder.Services.ServiceContainer;
-using Fenvaza.Pathfinder.Services.TokenAuthorizationService;
 
 namespace Fenvaza.Pathfinder.Services
 {

@@ -2,7 +2,6 @@ using Fenvaza.Interface.v1.Dataset;
 using Fenvaza.Interface.v1.Dataset.AcquisitionReporter;
 using Fenvaza.Interface.v1.Dataset.Results;
 using Fenvaza.Interface.v1.Exceptions;
-using Fenvaza.Interface.v1.Factory;
 using Fenvaza.Pathfinder.FenvazaModel.DatasetModel.AcquisitionReporterModel;
 using Fenvaza.Pathfinder.FenvazaModel.DatasetModel.ResultsModel;
 using Fenvaza.Pathfinder.Services;
@@ -16,7 +15,6 @@ using Fenvaza.Pathfinder.Services.SettingsService;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using System.IO;
 using System.Linq;
 
 namespace Fenvaza.Pathfinder.FenvazaModel.DatasetModel

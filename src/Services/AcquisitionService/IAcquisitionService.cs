@@ -1,6 +1,4 @@
-using Fenvaza.Pathfinder.FenvazaModel.DatasetModel;
 using Fenvaza.Pathfinder.FenvazaModel.DatasetModel.AcquisitionReporterModel;
-using Fenvaza.Pathfinder.FenvazaModel.DatasetModel.ResultsModel;
 using Fenvaza.Pathfinder.Services.AcquisitionService.Acquisition;
 
 namespace Fenvaza.Pathfinder.Services.AcquisitionService

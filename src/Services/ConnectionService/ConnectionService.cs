@@ -1,5 +1,4 @@
 using System;
-using Fenvaza.Pathfinder.Services.LicenseService;
 using Fenvaza.Pathfinder.Services.LoggingService;
 using Fenvaza.Pathfinder.Services.PortalSelectionService;
 

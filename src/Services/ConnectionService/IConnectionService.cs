@@ -1,4 +1,3 @@
-using Fenvaza.Pathfinder.Services.ConnectionService.Detector;
 using System;
 
 namespace Fenvaza.Pathfinder.Services.ConnectionService

@@ -1,7 +1,4 @@
 using System;
-using Fenvaza.Interface;
-using Fenvaza.Interface.v1.ApplicationLogger;
-using Fenvaza.Pathfinder.Services.LoggingService;
 
 namespace Fenvaza.Pathfinder.Services.LoggingService
 {

@@ -3,7 +3,6 @@ using Fenvaza.Interface.v1.Exceptions;
 using Fenvaza.Pathfinder.Services.ConnectionService;
 using System;
 using Fenvaza.Pathfinder.Services.PortalSelectionService;
-using System.Collections.Concurrent;
 using System.Threading;
 
 namespace Fenvaza.Pathfinder.Services.ProjectService

@@ -1,6 +1,5 @@
 using Fenvaza.Interface.v1.Dataset;
 using Fenvaza.Interface.v1.Dataset.Results;
-using Fenvaza.Pathfinder.FenvazaModel.DatasetModel.ResultsModel;
 using System;
 using System.Collections.Generic;
 using System.Linq;

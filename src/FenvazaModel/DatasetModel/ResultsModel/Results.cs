@@ -1,5 +1,4 @@
 using Fenvaza.Interface.v1.Dataset.Results;
-using Fenvaza.Pathfinder.FenvazaModel.DatasetModel.ResultsModel;
 using Fenvaza.Pathfinder.Services;
 using Fenvaza.Pathfinder.Services.SettingsService;
 using System;

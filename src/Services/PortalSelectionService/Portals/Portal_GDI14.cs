@@ -1,5 +1,3 @@
-using Fenvaza.Pathfinder.Services.LoggingService;
-
 namespace Fenvaza.Pathfinder.Services.PortalSelectionService.Portals
 {
     using System.Runtime.CompilerServices;

@@ -3,10 +3,6 @@ using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Text;
 
-using Fenvaza.Pathfinder.Services.LoggingService;
-
-using Fenvaza.Interface;
-
 namespace Fenvaza.Pathfinder.Services.PortalSelectionService.Portals
 {
 	/// <summary>

@@ -1,8 +1,6 @@
 using System;
-using System.IO;
 using System.Runtime.InteropServices;
 using System.Text;
-using Fenvaza.Pathfinder.Services.LoggingService;
 
 namespace Fenvaza.Pathfinder.Services.PortalSelectionService.Portals
 {

@@ -3,8 +3,6 @@ using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Text;
 using Fenvaza.Pathfinder.Services.LoggingService;
-using Fenvaza.Pathfinder.Services.PortalSelectionService.Portals;
-using Newtonsoft.Json.Linq;
 
 
 namespace Fenvaza.Pathfinder.Services.PortalSelectionService.Portals
