@@ -12,7 +12,6 @@ using Fenvaza.Pathfinder.Services.AcquisitionService.Acquisition;
 using Fenvaza.Pathfinder.Services.LoggingService;
 using Fenvaza.Pathfinder.Services.PortalSelectionService;
 using OpenCvSharp;
-using TiffTag = BitMiracle.LibTiff.Classic.TiffTag;
 using Size = OpenCvSharp.Size;
 
 namespace Fenvaza.Pathfinder.Services.AcquisitionService
