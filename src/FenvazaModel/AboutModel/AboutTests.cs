@@ -11,7 +11,7 @@ namespace Fenvaza.Pathfinder.FenvazaModel.AboutModel
         /// <summary>
         /// The path is forwarded unchanged to the shared suite's constructor.
         /// </summary>
-        public AboutTests(string fenvazaImaplementationpath) : base(fenvazaImaplementationpath) {
+        public AboutTests(string fenvazaImplementationPath) : base(fenvazaImplementationPath) {
         }
 
         /// <summary>The host's loader creates the plug-in without a logger; About needs no connection.</summary>
