@@ -1,3 +1,4 @@
+using Fenvaza.Interface.v1.Dataset;
 using Fenvaza.Interface.v1.Dataset.Results;
 using Fenvaza.Pathfinder.Services;
 using Fenvaza.Pathfinder.Services.SettingsService;
@@ -104,11 +105,11 @@ namespace Fenvaza.Pathfinder.FenvazaModel.DatasetModel.ResultsModel
         /// <summary>
         /// Add throws on duplicate channel ids.
         /// </summary>
-        Dictionary<Guid, global::Fenvaza.Interface.v1.Dataset.IChannelMetadata> IResults.ChannelMetadaByChannelId
+        Dictionary<Guid, IChannelMetadata> IResults.ChannelMetadaByChannelId
         {
             get
             {
-                Dictionary<Guid, global::Fenvaza.Interface.v1.Dataset.IChannelMetadata> channelMetadataById = new Dictionary<Guid, global::Fenvaza.Interface.v1.Dataset.IChannelMetadata>();
+                Dictionary<Guid, IChannelMetadata> channelMetadataById = new Dictionary<Guid, IChannelMetadata>();
 
                 foreach (var channelMetadata in Channels)
                 {
